@@ -280,11 +280,14 @@ namespace Zenlefen.Launcher.Controls
 
             ShowURL();
         }
+        /// <summary>
+        /// HistoryIndex points one past the page shown, so the page before it is two back.
+        /// </summary>
         public void Back()
         {
-            if (HistoryIndex > 0)
+            if (HistoryIndex > 1)
             {
-                _URL = HistoryURL[--HistoryIndex];
+                _URL = HistoryURL[--HistoryIndex - 1];
                  ShowURL();
 
                 }
