@@ -90,6 +90,10 @@ namespace Zenlefen.Launcher.Controls
             {
                 components.Dispose();
             }
+            if (disposing && MainView != null && !MainView.IsDisposed)
+                MainView.Close();
+            if (disposing && frameBuffer != null)
+                frameBuffer.Dispose();
             base.Dispose(disposing);
         }
 
@@ -272,9 +276,11 @@ namespace Zenlefen.Launcher.Controls
             CurrentUsername = login_username;
             CurrentPassword = login_pass;
 
-            // HistoryIndex points one past the newest entry. Once it would reach 100 it stays at
-            // 99, so each further navigation overwrites the last slot.
+            // HistoryIndex points one past the newest entry. Entries after it, left by Back, are
+            // dropped. Once it would reach 100 it stays at 99, so each further navigation
+            // overwrites the last slot.
             HistoryURL[HistoryIndex++] = url;
+            Array.Clear(HistoryURL, HistoryIndex, HistoryURL.Length - HistoryIndex);
             if (HistoryIndex >= HistoryURL.Length)
                 HistoryIndex = HistoryURL.Length - 1;
 

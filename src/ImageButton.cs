@@ -30,6 +30,7 @@ namespace Zenlefen.Launcher.Controls
             set
             {
                 _DisabledBitmap = value;
+                this.Invalidate();
             }
         }
 
@@ -52,6 +53,7 @@ namespace Zenlefen.Launcher.Controls
             set
             {
                 _HighlightBitmap = value;
+                this.Invalidate();
             }
         }
 
@@ -74,6 +76,7 @@ namespace Zenlefen.Launcher.Controls
             set
             {
                 _NormalBitmap = value;
+                this.Invalidate();
             }
         }
         
@@ -96,6 +99,7 @@ namespace Zenlefen.Launcher.Controls
             set
             {
                 _PressedBitmap = value;
+                this.Invalidate();
             }
         }
 
@@ -258,8 +262,6 @@ namespace Zenlefen.Launcher.Controls
         {
             if (!GoodTransparency)
                 base.OnPaintBackground(pevent);
-            else
-                pevent.Dispose();
         }
 
         protected override void OnPaint(PaintEventArgs pevent)
@@ -345,7 +347,7 @@ namespace Zenlefen.Launcher.Controls
             pevent.Graphics.DrawString(_Caption, this.Font, brush, rect, format);
           
             brush.Dispose();
-            pevent.Dispose();
+            format.Dispose();
         }
 
         #endregion

@@ -37,6 +37,10 @@ namespace Zenlefen.Launcher.Controls {
         Point LastMouse = new Point(0, 0);
         String LineMousedOver = null;
         bool  MouseOverActive = false;
+        /// <summary>
+        /// The parent whose LostFocus, Leave and StyleChanged are handled, so a new parent can unhook it.
+        /// </summary>
+        Control HookedParent = null;
 
         System.Exception LastException = null;
         private System.ComponentModel.IContainer components = null;
@@ -70,6 +74,12 @@ namespace Zenlefen.Launcher.Controls {
         }
 
         void TransparentRichTextPanel_ParentChanged(object sender, EventArgs e) {
+            if (HookedParent != null) {
+                HookedParent.LostFocus -= new EventHandler(Parent_LostFocus);
+                HookedParent.Leave -= new EventHandler(Parent_Leave);
+                HookedParent.StyleChanged -= new EventHandler(Parent_StyleChanged);
+            }
+            HookedParent = Parent;
             if (Parent != null) {
                 Parent.LostFocus += new EventHandler(Parent_LostFocus);
                 Parent.Leave += new EventHandler(Parent_Leave);
@@ -319,6 +329,8 @@ namespace Zenlefen.Launcher.Controls {
                     if (TryGetWebUri(l.URL, out uri)) {
                         ProcessStartInfo psi = new ProcessStartInfo(uri.AbsoluteUri);
                         Process p = Process.Start(psi);
+                        if (p != null)
+                            p.Dispose();
                     }
                 } catch {
                     // ignored
@@ -396,6 +408,7 @@ namespace Zenlefen.Launcher.Controls {
 
                         String val = "";
                         String type = null;
+                        String tag = null;
                         if (to == -1) {
                             // No tokens.  Eat 'til the end
                             val = work;
@@ -403,7 +416,8 @@ namespace Zenlefen.Launcher.Controls {
                         } else {
                             int end = work.IndexOf('>', to);
                             val = work.Substring(0, to);
-                            type = work.Substring(to + 1, end - to - 1).ToLower();
+                            tag = work.Substring(to + 1, end - to - 1);
+                            type = tag.ToLower();
                             if (end < work.Length - 1)
                                 work = work.Substring(end + 1);
                             else
@@ -443,7 +457,8 @@ namespace Zenlefen.Launcher.Controls {
                                 left += 1;
                             if (e.ClipRectangle.Contains(left, top)) {
                                 if (wasHyperlinkDisplaying)
-                                    e.Graphics.DrawString(val, fontUnderline, new SolidBrush(Color.FromArgb(194, 140, 34)), left, top);
+                                    using (Brush linkBrush = new SolidBrush(Color.FromArgb(194, 140, 34)))
+                                        e.Graphics.DrawString(val, fontUnderline, linkBrush, left, top);
                                 else if (isBold)
                                     e.Graphics.DrawString(val, fontBold, brush, left, top);
                                 else if (inHover)   // The entire line is a link, and we are hovering over it
@@ -469,7 +484,7 @@ namespace Zenlefen.Launcher.Controls {
                             isBold = false;
                         // Link!
                         else if (type != null && type.StartsWith("a href=\"")) {
-                            url = type.Replace("a href=\"", "").Replace("\"", "");
+                            url = tag.Substring("a href=\"".Length).Replace("\"", "");
                             wasHyperlinkDisplaying = !wholeLine;
                             isHyperlink = false;
                         } else if (type != null && type.StartsWith("/a")) {
@@ -519,7 +534,10 @@ namespace Zenlefen.Launcher.Controls {
             } finally {
                 try {
                     fontUnderline.Dispose();
+                    fontBold.Dispose();
                     brush.Dispose();
+                    bulletBrush.Dispose();
+                    hoverBrush.Dispose();
                 } catch {
                     // ignored, as this causes a near-infinite loop of <ctrl> + <alt> + <delete>
                 }
@@ -554,6 +572,7 @@ namespace Zenlefen.Launcher.Controls {
                         }
                     }
                 }
+                drawGraphics.Dispose();
             }
             bitmap.Dispose();
             if (text.EndsWith(" "))

@@ -100,6 +100,18 @@ namespace Zenlefen.Launcher.Controls.Tests
             browser.Forward();
             Pump();
             Assert.Equal("page B", browser.MostRecentPageContents);
+
+            Load(Page("c.html", "page C"));
+            browser.Back();
+            browser.Back();
+            Pump();
+            Assert.Equal("page A", browser.MostRecentPageContents);
+            Load(Page("d.html", "page D"));
+            events.Clear();
+            browser.Forward();
+            Pump();
+            Assert.Empty(events);
+            Assert.Equal("page D", browser.MostRecentPageContents);
         }
 
         [Fact]

@@ -120,7 +120,7 @@ namespace Zenlefen.Launcher.Controls.Tests
         {
             string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             string opened = Path.Combine(dir, "opened");
-            foreach (string link in new[] { "http:/127.0.0.1/page", "ftp:/127.0.0.1/file" })
+            foreach (string link in new[] { "http:/127.0.0.1/Page", "ftp:/127.0.0.1/file" })
             {
                 string opener = Path.Combine(dir, link);
                 Directory.CreateDirectory(Path.GetDirectoryName(opener));
@@ -131,7 +131,7 @@ namespace Zenlefen.Launcher.Controls.Tests
             Environment.SetEnvironmentVariable("PATH", dir + ":" + path);
             try
             {
-                TransparentRichTextPanel panel = Panel("<a href=\"ftp://127.0.0.1/file\">ftp</a>", "<a href=\"http://127.0.0.1/page\">web</a>");
+                TransparentRichTextPanel panel = Panel("<a href=\"ftp://127.0.0.1/file\">ftp</a>", "<a href=\"http://127.0.0.1/Page\">web</a>");
                 using (Host.Show(panel, 300, 120))
                 {
                     Bitmap drawn = Host.Draw(panel);
@@ -148,7 +148,7 @@ namespace Zenlefen.Launcher.Controls.Tests
                 for (int i = 0; i < 100 && !File.Exists(opened); i++)
                     Thread.Sleep(50);
                 Thread.Sleep(200);
-                Assert.Equal("http:/127.0.0.1/page\n", File.ReadAllText(opened));
+                Assert.Equal("http:/127.0.0.1/Page\n", File.ReadAllText(opened));
             }
             finally
             {
