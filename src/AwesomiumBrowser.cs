@@ -156,7 +156,7 @@ namespace Zenlefen.Launcher.Controls
             MainView.JSConsoleMessageAdded += new JSConsoleMessageAddedEventHandler(OnJSConsoleMessageAdded);
             MainView.LoginRequest += new LoginRequestEventHandler(OnLoginRequest);
 
-            MainView.PageContentsReceived +=new PageContentsReceivedEventHandler(OnLoadCompleted);
+            MainView.PageContentsReceived +=new PageContentsReceivedEventHandler(OnPageContentsReceived);
             MainView.BeginNavigation += new BeginNavigationEventHandler(OnBeginNavigation);
 
             MainView.LoadCompleted += new EventHandler(MainView_LoadCompleted);
@@ -216,7 +216,7 @@ namespace Zenlefen.Launcher.Controls
         /// view's own LoadCompleted. While _URL is "about:blank" nothing is cached or raised, so
         /// the blank start page never counts as a load.
         /// </summary>
-        void OnLoadCompleted(object sender, GetPageContentsEventArgs e)
+        void OnPageContentsReceived(object sender, GetPageContentsEventArgs e)
         {
             int msec = System.Environment.TickCount - TimeBeginNav;
             System.Diagnostics.Debug.WriteLine("PageContentsReceived " + e.Url+", msec="+msec);
@@ -491,7 +491,7 @@ namespace Zenlefen.Launcher.Controls
 
             frameBuffer.UnlockBits(data);
 
-            pbMain.Image = (System.Drawing.Image)frameBuffer;
+            pbMain.Image = frameBuffer;
         }
 
         void WebForm_Resize(object sender, EventArgs e)

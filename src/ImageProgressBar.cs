@@ -61,7 +61,7 @@ namespace Zenlefen.Launcher.Controls {
                 pevent.Graphics.FillRectangle(Brushes.LightGray, 0, 0, Width, Height);
             } else {
                 pevent.Graphics.DrawImage(_BitmapOff, 0, 0, Width, Height);
-                int width = (int)((double)Width * _Value / 100.0);
+                int width = (int)(Width * _Value / 100.0);
                 pevent.Graphics.DrawImage(_BitmapOn, 0, 0, width, Height);
             }
         }

@@ -221,8 +221,8 @@ namespace Zenlefen.Launcher.Controls {
         }
 
         private void SetMouseoverLine(String newLine) {
-            String temp = LineMousedOver;
-            if (newLine != temp) {
+            String oldLine = LineMousedOver;
+            if (newLine != oldLine) {
                 LineMousedOver = newLine;
                 if (Parent != null) {
                     Point min = new Point(999, 999);
@@ -230,7 +230,7 @@ namespace Zenlefen.Launcher.Controls {
 
                     lock (OurLinks) {
                         foreach (Link l in OurLinks)
-                            if (l.LineText == newLine || l.LineText == temp) {
+                            if (l.LineText == newLine || l.LineText == oldLine) {
                                 min.X = Math.Min(min.X, l.Where.Left);
                                 min.Y = Math.Min(min.Y, l.Where.Top);
                                 max.X = Math.Max(max.X, l.Where.Right);
